@@ -103,7 +103,7 @@ namespace VirtualTemplates
                 }).GroupBy(a => a.i == -1 ? a.n : a.n.Substring(0, a.i), a => a.n);
             foreach (var group in groups)
             {
-                string virtualName = VirtualPathUtility.RemoveTrailingSlash(virtualDir) + "/" + group.Key;
+                string virtualName = VirtualPathUtility.AppendTrailingSlash(virtualDir) + group.Key;
                 if (group.First().IndexOf('/') == -1)
                     files.Add(new AssemblyVirtualFile(resourceManager, ResourceNameFor(virtualName), virtualName));
                 else

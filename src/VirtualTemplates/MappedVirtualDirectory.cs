@@ -26,7 +26,7 @@ namespace VirtualTemplates
             get
             {
                 return directoryInfo.GetDirectories()
-                    .Select(d => new MappedVirtualDirectory(d, VirtualPath + "/" + d.Name));
+                    .Select(d => new MappedVirtualDirectory(d, VirtualPathUtility.AppendTrailingSlash(VirtualPath) + d.Name));
             }
         }
 
@@ -35,7 +35,7 @@ namespace VirtualTemplates
             get
             {
                 return directoryInfo.GetFiles()
-                    .Select(f => new MappedVirtualFile(f, VirtualPath + "/" + f.Name));
+                    .Select(f => new MappedVirtualFile(f, VirtualPathUtility.AppendTrailingSlash(VirtualPath) + f.Name));
             }
         }
     }

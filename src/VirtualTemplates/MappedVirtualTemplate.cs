@@ -59,7 +59,7 @@ namespace VirtualTemplates
 
         private string PhysicalPathFor(string virtualPath)
         {
-            string relativePath = VirtualPathUtility.MakeRelative("~/", virtualPath).Replace('/', '\\');
+            string relativePath = VirtualPathUtility.MakeRelative("~/", virtualPath).Replace('/', Path.DirectorySeparatorChar);
             return Path.Combine(templatePath, relativePath);
         }
     }

@@ -14,7 +14,7 @@ namespace VirtualTemplates
         {
             var staticFileHandlerType = typeof(HttpContext).Assembly.GetType("System.Web.StaticFileHandler");
             object staticFileHandler = staticFileHandlerType.GetConstructor(
-                BindingFlags.Instance | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(null);
+                BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(null);
             ProcessRequestInternal = httpContext =>
                 staticFileHandlerType.GetMethod("ProcessRequest").Invoke(staticFileHandler, new object[] {httpContext});
         }

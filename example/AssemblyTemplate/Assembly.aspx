@@ -1,0 +1,1 @@
+<%@ Page Language="C#" %><p>Page of the assembly template at <%= Request.Path %></p>

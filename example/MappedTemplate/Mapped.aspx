@@ -1,0 +1,1 @@
+<%@ Page Language="C#" %><p>Page of the mapped template at <%= Request.Path %></p>

@@ -1,0 +1,9 @@
+using VirtualTemplates;
+
+public class ScriptFileModule : VirtualFileHandlerMappingModule
+{
+    public ScriptFileModule()
+        : base(".js")
+    {
+    }
+}
