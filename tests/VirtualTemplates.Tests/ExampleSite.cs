@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Text;
-using System.Threading;
 using System.Web;
 using System.Web.Hosting;
 using Xunit;
@@ -28,6 +26,7 @@ namespace VirtualTemplates.Tests
             foreach (string dll in Directory.GetFiles(baseDir, "*.dll"))
                 File.Copy(dll, Path.Combine(root, "Site", "bin", Path.GetFileName(dll)), true);
             Host = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), "/", Path.Combine(root, "Site"));
+            Host.Get("/List.aspx"); // the first request runs Global.asax's Application_Start
         }
 
         public SiteHost Host { get; private set; }
@@ -73,13 +72,14 @@ namespace VirtualTemplates.Tests
             string[] parts = path.Split('?');
             var request = new Request(parts[0], parts.Length > 1 ? parts[1] : "", ifModifiedSince);
             HttpRuntime.ProcessRequest(request);
-            request.Ended.Wait(TimeSpan.FromSeconds(30));
             request.Answer.Body = Encoding.UTF8.GetString(request.Body.ToArray());
             return request.Answer;
         }
 
         public TResult Run<TArg, TResult>(Func<TArg, TResult> code, TArg arg)
         {
+            // Outside a request, Mono's own VirtualDirectory of the site lists nothing.
+            HttpContext.Current = new HttpContext(new SimpleWorkerRequest("", "", TextWriter.Null));
             return code(arg);
         }
 
@@ -102,7 +102,6 @@ namespace VirtualTemplates.Tests
 
             public readonly Answer Answer = new Answer();
             public readonly MemoryStream Body = new MemoryStream();
-            public readonly ManualResetEventSlim Ended = new ManualResetEventSlim();
 
             public override string GetFilePath()
             {
@@ -134,11 +133,6 @@ namespace VirtualTemplates.Tests
                 Answer.Headers[GetKnownResponseHeaderName(index)] = value;
             }
 
-            public override void SendUnknownResponseHeader(string name, string value)
-            {
-                Answer.Headers[name] = value;
-            }
-
             public override void SendResponseFromMemory(byte[] data, int length)
             {
                 Body.Write(data, 0, length);
@@ -147,12 +141,7 @@ namespace VirtualTemplates.Tests
             public override void SendResponseFromFile(string filename, long offset, long length)
             {
                 byte[] data = File.ReadAllBytes(filename);
-                Body.Write(data, (int)offset, length < 0 ? data.Length - (int)offset : (int)length);
-            }
-
-            public override void EndOfRequest()
-            {
-                Ended.Set();
+                Body.Write(data, (int)offset, (int)length);
             }
         }
     }
