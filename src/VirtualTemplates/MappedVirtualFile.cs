@@ -15,7 +15,7 @@ namespace VirtualTemplates
 
         public override Stream Open()
         {
-            return File.Open(fileInfo.FullName, FileMode.Open);
+            return File.Open(fileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.Read);
         }
     }
 }

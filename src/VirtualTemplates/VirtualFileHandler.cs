@@ -42,6 +42,7 @@ namespace VirtualTemplates
 
             HttpResponse response = context.Response;
             DateTime d = cd.UtcLastModified.ToLocalTime();
+            cd.Dispose();
             if (Modified(context.Request, d))
             {
                 response.Cache.SetMaxAge(Cache.MaxAge);

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace VirtualTemplates.Tests
@@ -6,10 +8,12 @@ namespace VirtualTemplates.Tests
     [Collection("Example site")]
     public class StaticFileTests
     {
+        private readonly ExampleSite exampleSite;
         private readonly SiteHost site;
 
         public StaticFileTests(ExampleSite exampleSite)
         {
+            this.exampleSite = exampleSite;
             site = exampleSite.Host;
         }
 
@@ -25,6 +29,29 @@ namespace VirtualTemplates.Tests
             Assert.Equal(text + "\n", answer.Body);
             Assert.Contains("max-age=86400", answer.Headers["Cache-Control"]);
             Assert.True(answer.Headers.ContainsKey("Last-Modified"));
+        }
+
+        [Fact]
+        public void MappedFileOpenForReadingElsewhereIsServed()
+        {
+            using (File.OpenRead(Path.Combine(exampleSite.MappedTemplate, "mapped.css")))
+            {
+                Answer answer = site.Get("/mapped.css");
+
+                Assert.Equal(200, answer.Status);
+                Assert.Equal("/* mapped.css */\n", answer.Body);
+            }
+        }
+
+        [Fact]
+        public void ServedFilesLeaveNoFileWatchersBehind()
+        {
+            site.Get("/mapped.css");
+            int before = FileWatchers();
+            for (int i = 0; i < 20; i++)
+                site.Get("/mapped.css");
+
+            Assert.True(FileWatchers() < before + 10);
         }
 
         [Fact]
@@ -67,6 +94,11 @@ namespace VirtualTemplates.Tests
             {
                 site.Run(maxAge => HandleVirtualFileModule.Cache.MaxAge = maxAge, TimeSpan.FromDays(1));
             }
+        }
+
+        private static int FileWatchers()
+        {
+            return Directory.GetFiles("/proc/self/fdinfo").Count(f => File.Exists(f) && File.ReadAllText(f).Contains("inotify"));
         }
     }
 }
