@@ -32,21 +32,21 @@ namespace VirtualTemplates
         public void ProcessRequest(HttpContext context)
         {
             string virtualPath = context.Request.CurrentExecutionFilePath;
-            var cd = HostingEnvironment.VirtualPathProvider
+            var cacheDependency = HostingEnvironment.VirtualPathProvider
                 .GetCacheDependency(virtualPath, new[] { virtualPath }, DateTime.UtcNow);
-            if (cd == null)
+            if (cacheDependency == null)
             {
                 ProcessRequestInternal(context);
                 return;
             }
 
             HttpResponse response = context.Response;
-            DateTime d = cd.UtcLastModified.ToLocalTime();
-            cd.Dispose();
-            if (Modified(context.Request, d))
+            DateTime lastModified = cacheDependency.UtcLastModified.ToLocalTime();
+            cacheDependency.Dispose();
+            if (Modified(context.Request, lastModified))
             {
                 response.Cache.SetMaxAge(Cache.MaxAge);
-                response.Cache.SetLastModified(d);
+                response.Cache.SetLastModified(lastModified);
 
                 ProcessRequestInternal(context);
             }
@@ -60,12 +60,12 @@ namespace VirtualTemplates
 
         private static bool Modified(HttpRequest httpRequest, DateTime lastModified)
         {
-            DateTime d;
-            string h = httpRequest.Headers["If-Modified-Since"];
-            return h == null || !DateTime.TryParse(h, out d) || (d < ToShortDate(lastModified));
+            DateTime ifModifiedSince;
+            string header = httpRequest.Headers["If-Modified-Since"];
+            return header == null || !DateTime.TryParse(header, out ifModifiedSince) || (ifModifiedSince < ToWholeSeconds(lastModified));
         }
 
-        private static DateTime ToShortDate(DateTime dateTime)
+        private static DateTime ToWholeSeconds(DateTime dateTime)
         {
             return new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second);
         }
