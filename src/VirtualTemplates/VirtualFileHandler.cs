@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Reflection;
 using System.Web;
 using System.Web.Hosting;
@@ -52,7 +53,7 @@ namespace VirtualTemplates
             }
             else
             {
-                response.StatusCode = 304;
+                response.StatusCode = (int)HttpStatusCode.NotModified;
                 response.StatusDescription = "Not Modified";
                 response.AddHeader("Content-Length", "0");
             }
