@@ -37,8 +37,7 @@ namespace VirtualTemplates
             if (MapHandlerFor(context.Request) && HostingEnvironment.VirtualPathProvider
                 .FileExists(context.Request.CurrentExecutionFilePath))
             {
-                var wrappedContext = new HttpContextWrapper(context);
-                wrappedContext.RemapHandler(VirtualFileHandler);
+                new HttpContextWrapper(context).RemapHandler(VirtualFileHandler);
             }
         }
     }
