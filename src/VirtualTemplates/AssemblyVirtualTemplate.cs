@@ -98,16 +98,16 @@ namespace VirtualTemplates
             var files = new List<AssemblyVirtualFile>();
             var groups = names.Select(n => new
                 {
-                    n,
-                    i = n.IndexOf('/')
-                }).GroupBy(a => a.i == -1 ? a.n : a.n.Substring(0, a.i), a => a.n);
+                    Name = n,
+                    Slash = n.IndexOf('/')
+                }).GroupBy(a => a.Slash == -1 ? a.Name : a.Name.Substring(0, a.Slash), a => a.Name);
             foreach (var group in groups)
             {
                 string virtualName = VirtualPathUtility.AppendTrailingSlash(virtualDir) + group.Key;
                 if (group.First().IndexOf('/') == -1)
                     files.Add(new AssemblyVirtualFile(resourceManager, ResourceNameFor(virtualName), virtualName));
                 else
-                    subDirs.Add(InitializeDirectory(group.Select(u => u.Substring(group.Key.Length + 1)).ToList(), virtualName));
+                    subDirs.Add(InitializeDirectory(group.Select(n => n.Substring(group.Key.Length + 1)).ToList(), virtualName));
             }
             var directory = new AssemblyVirtualDirectory(subDirs, files, virtualDir);
             directories.Add(directory);
